@@ -83,16 +83,16 @@ namespace EquipmentManager
             {
                 _dbConnection = new EMDataContext(databasePath);
                 if (_createDatabase)
-                    _dbConnection.CreateTables(drop: false, createSampleData: _createSampleData);
+                    _dbConnection.CreateTables(backupBeforeCreate: false, populateSampleData: _createSampleData);
 
                 // Company details must be loaded before the web service connector, which takes its
                 // key and guid from them.
                 using (CompanyRepository cr = new CompanyRepository(_dbConnection))
                     _registeredCompany = cr.GetCompanyDetails();
                 _webServiceConnector = new WebServiceConnector(
-                    apikey: _registeredCompany.GetAPIKey(),
+                    apiKey: _registeredCompany.GetAPIKey(),
                     companyGuid: _registeredCompany.CompanyGuid,
-                    databasePath: databasePath);
+                    dbConnectionString: databasePath);
 
                 // Both must be set before the first Navigate call: Navigate resets the
                 // notification with this colour and hides the buttons in this list.
@@ -252,7 +252,7 @@ namespace EquipmentManager
                         SetMainApplicationText("EDIT EQUIPMENT");
                         _pageEditEquipment = new Page_EditEquipment(
                             parent: this,
-                            mode: EquipmentEditModes.Edit,
+                            editMode: EquipmentEditModes.Edit,
                             equipment: (Equipment)value);
                     }
                     else
@@ -261,7 +261,7 @@ namespace EquipmentManager
                         SetMainApplicationText("ADD EQUIPMENT");
                         _pageEditEquipment = new Page_EditEquipment(
                             parent: this,
-                            mode: EquipmentEditModes.Create,
+                            editMode: EquipmentEditModes.Create,
                             equipment: null);
                     }
                     frameMain.Navigate(_pageEditEquipment);

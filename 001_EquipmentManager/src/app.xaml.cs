@@ -10,7 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 
 namespace EquipmentManager
 {
@@ -135,6 +135,7 @@ namespace EquipmentManager
             webServiceTimer = new Timer(TimerCallBack_ConnectToWebService, null, 900000, 1800000);
 
             notifyIcon = (TaskbarIcon)FindResource("NotifyIcon");
+            notifyIcon.ForceCreate(false);
 
             // Set locale to UK
             Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.GetCultureInfo("en-GB");

@@ -224,11 +224,11 @@ namespace EquipmentManager.Pages
                     // adding.
                     if (this._editMode == EquipmentEditModes.Edit)
                     {
-                        this._parent.Navigate(ApplicationStates.EquipmentList, null, skipAnimation: true);
+                        this._parent.Navigate(ApplicationStates.EquipmentList, null, showWarning: true);
                         return;
                     }
 
-                    this._parent.Navigate(ApplicationStates.MainMenu, null, skipAnimation: true);
+                    this._parent.Navigate(ApplicationStates.MainMenu, null, showWarning: true);
                     break;
                 case "F1":
                     // save
@@ -273,7 +273,7 @@ namespace EquipmentManager.Pages
                             this._equipment.DeletedAt = DateTime.Now;
                             this._parent.DBConnection.UpdateRecord(this._equipment);
 
-                            this._parent.Navigate(ApplicationStates.EquipmentList, null, skipAnimation: true);
+                            this._parent.Navigate(ApplicationStates.EquipmentList, null, showWarning: true);
                             return;
                         }
                     }
@@ -293,11 +293,11 @@ namespace EquipmentManager.Pages
         {
             switch (this._editMode)
             {
-                case EquipmentEditModes.AddNew:
+                case EquipmentEditModes.Create:
                     this._equipment.CreatedAt = DateTime.Now;
                     this._parent.DBConnection.InsertRecord(this._equipment);
                     break;
-                // Every mode other than AddNew updates the existing record and stamps UpdatedAt.
+                // Every mode other than Create updates the existing record and stamps UpdatedAt.
                 default:
                     this._equipment.UpdatedAt = DateTime.Now;
                     this._parent.DBConnection.UpdateRecord(this._equipment);
