@@ -145,6 +145,7 @@ namespace EquipmentManager.Data
             _db.UpdateSetting("COMPANY_ADDRESS3", company.AddressLine3);
             _db.UpdateSetting("COMPANY_POSTCODE", company.Postcode);
             _db.UpdateSetting("COMPANY_TELEPHONE", company.Telephone);
+            _db.UpdateSetting("COMPANY_FAX", company.Fax);
             _db.UpdateSetting("COMPANY_EMAIL", company.Email);
             _db.UpdateSetting("COMPANY_WEBSITE", company.WebsiteUrl);
         }

@@ -48,6 +48,7 @@ namespace EquipmentManager.Data
                 _dbConnection.CreateTable<ApplicationSetting>();
                 _dbConnection.CreateTable<Equipment>();
                 _dbConnection.CreateTable<ApplicationLog>();
+                _dbConnection.CreateTable<UserFeedback>();
                 if (populateSampleData)
                 {
                     var sampleData = new SampleData();
@@ -111,7 +112,8 @@ namespace EquipmentManager.Data
         {
             using (var _dbConnection = new SQLiteConnection(_dbPath, storeDateTimeAsTicks: false))
             {
-                var table = _dbConnection.Table<Equipment>().ToList();
+                // Soft-deleted rows are left out, as in GetEquipment.
+                var table = _dbConnection.Table<Equipment>().ToList().Where(o => !o.DeletedAt.HasValue);
                 var filtered = table.Where(o => {
                     // Get all equipment with reminder date on the current date or earlier
                     var dateCheck = o.ReminderDate.Date <= DateTime.Now.Date;

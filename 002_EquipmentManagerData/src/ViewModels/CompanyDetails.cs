@@ -51,8 +51,7 @@ namespace EquipmentManager.Data.ViewModels
         public DateTime? LastBackedUp { get; set; }
 
         /// <summary>
-        /// Telephone is marked Required but is not checked here, so Required attributes and this
-        /// check can differ.
+        /// Checks every field marked Required; the attributes themselves are not read.
         /// </summary>
         public bool IsValid
         {
@@ -65,6 +64,7 @@ namespace EquipmentManager.Data.ViewModels
                     !string.IsNullOrEmpty(ContactName) &&
                     !string.IsNullOrEmpty(AddressLine1) &&
                     !string.IsNullOrEmpty(Postcode) &&
+                    !string.IsNullOrEmpty(Telephone) &&
                     !string.IsNullOrEmpty(Email);
             }
         }

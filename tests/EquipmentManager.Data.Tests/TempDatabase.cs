@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using EquipmentManager.Data.Models;
+
+namespace EquipmentManager.Data.Tests
+{
+    /// <summary>
+    /// A temporary SQLite file whose tables come from EMDataContext.CreateTables; removed on Dispose.
+    /// </summary>
+    public class TempDatabase : IDisposable
+    {
+        public string FilePath { get; }
+
+        public EMDataContext Context { get; }
+
+        public TempDatabase()
+        {
+            this.FilePath = Path.Combine(Path.GetTempPath(), string.Format("em_test_{0:N}.sqlite", Guid.NewGuid()));
+            this.Context = new EMDataContext(this.FilePath);
+            this.Context.CreateTables(false, false);
+        }
+
+        /// <summary>
+        /// An item with every required field set, its reminder due in the given number of days.
+        /// </summary>
+        public static Equipment NewEquipment(int reminderInDays)
+        {
+            return new Equipment
+            {
+                Id = Guid.NewGuid().ToString(),
+                CompanyGuid = "company",
+                Type = "TORQUE WRENCH",
+                Make = "Acme",
+                Model = "TW-100",
+                CalibrationDate = DateTime.Today.AddDays(-10),
+                ExpiryDate = DateTime.Today.AddDays(reminderInDays + 14),
+                ReminderDate = DateTime.Today.AddDays(reminderInDays),
+                EmailReminderAddress1 = "engineer@garage.example",
+                CreatedAt = DateTime.Now
+            };
+        }
+
+        public void Dispose()
+        {
+            this.Context.Dispose();
+            File.Delete(this.FilePath);
+        }
+    }
+}
