@@ -8,31 +8,13 @@ namespace EquipmentManager.Data.Tests
 {
     public class DataContextTests
     {
-        private static CompanyDetails NewCompany()
-        {
-            return new CompanyDetails
-            {
-                CompanyId = "123456",
-                Name = "Northfield Garage Services",
-                ContactName = "Jane Doe",
-                AddressLine1 = "1 Example Street",
-                AddressLine2 = "Sampletown",
-                AddressLine3 = "Samplecounty",
-                Postcode = "AB1 2CD",
-                Telephone = "01234 567890",
-                Fax = "01234 567891",
-                Email = "contact@garage.example",
-                WebsiteUrl = "https://www.garage.example"
-            };
-        }
-
         [Fact]
         public void CompanyDetails_SaveThenLoad_GivesBackEveryField_AndStampsCreatedThenUpdated()
         {
             using (var db = new TempDatabase())
             using (var repository = new CompanyRepository(db.Context))
             {
-                var company = NewCompany();
+                var company = TempDatabase.NewCompany();
                 repository.UpdateCompanyDetails(company);
                 Assert.False(string.IsNullOrEmpty(company.CompanyGuid));
 
@@ -156,7 +138,7 @@ namespace EquipmentManager.Data.Tests
         [InlineData("Email")]
         public void CompanyIsValid_IsFalseWhenARequiredFieldIsEmpty(string field)
         {
-            var company = NewCompany();
+            var company = TempDatabase.NewCompany();
             Assert.True(company.IsValid);
 
             typeof(CompanyDetails).GetProperty(field).SetValue(company, string.Empty);

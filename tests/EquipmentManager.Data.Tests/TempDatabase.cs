@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using EquipmentManager.Data.Models;
+using EquipmentManager.Data.ViewModels;
 
 namespace EquipmentManager.Data.Tests
 {
@@ -18,6 +19,27 @@ namespace EquipmentManager.Data.Tests
             this.FilePath = Path.Combine(Path.GetTempPath(), string.Format("em_test_{0:N}.sqlite", Guid.NewGuid()));
             this.Context = new EMDataContext(this.FilePath);
             this.Context.CreateTables(false, false);
+        }
+
+        /// <summary>
+        /// A company with every field set, not saved yet.
+        /// </summary>
+        public static CompanyDetails NewCompany()
+        {
+            return new CompanyDetails
+            {
+                CompanyId = "123456",
+                Name = "Northfield Garage Services",
+                ContactName = "Jane Doe",
+                AddressLine1 = "1 Example Street",
+                AddressLine2 = "Sampletown",
+                AddressLine3 = "Samplecounty",
+                Postcode = "AB1 2CD",
+                Telephone = "01234 567890",
+                Fax = "01234 567891",
+                Email = "contact@garage.example",
+                WebsiteUrl = "https://www.garage.example"
+            };
         }
 
         /// <summary>
