@@ -6,7 +6,8 @@ using EquipmentManager.Data.ViewModels;
 namespace EquipmentManager.Data.Tests
 {
     /// <summary>
-    /// A temporary SQLite file whose tables come from EMDataContext.CreateTables; removed on Dispose.
+    /// A temporary SQLite file whose tables come from EMDataContext.CreateTables, or a copy of a
+    /// given file; removed on Dispose.
     /// </summary>
     public class TempDatabase : IDisposable
     {
@@ -14,11 +15,18 @@ namespace EquipmentManager.Data.Tests
 
         public EMDataContext Context { get; }
 
-        public TempDatabase()
+        public TempDatabase(string copyOf = null)
         {
             this.FilePath = Path.Combine(Path.GetTempPath(), string.Format("em_test_{0:N}.sqlite", Guid.NewGuid()));
             this.Context = new EMDataContext(this.FilePath);
-            this.Context.CreateTables(false, false);
+            if (copyOf != null)
+            {
+                File.Copy(copyOf, this.FilePath);
+            }
+            else
+            {
+                this.Context.CreateTables(false, false);
+            }
         }
 
         /// <summary>

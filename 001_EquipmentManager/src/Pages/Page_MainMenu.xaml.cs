@@ -168,16 +168,19 @@ namespace EquipmentManager.Pages
 
         private void btnF1EquipmentList_MouseEnter(object sender, MouseEventArgs e)
         {
+            _selectedShortcut = FnOptions.F1EquipmentList;
             _parent.SetMainNotificationText("VIEW EQUIPMENT LIST");
         }
 
         private void btnF2AddEquipment_MouseEnter(object sender, MouseEventArgs e)
         {
+            _selectedShortcut = FnOptions.F2AddEquipment;
             _parent.SetMainNotificationText("ADD EQUIPMENT");
         }
 
         private void btnF3CompanyDetails_MouseEnter(object sender, MouseEventArgs e)
         {
+            _selectedShortcut = FnOptions.F3CompanyDetails;
             _parent.SetMainNotificationText("COMPANY DETAILS");
         }
 
