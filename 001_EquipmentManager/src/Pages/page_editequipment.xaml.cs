@@ -171,8 +171,8 @@ namespace EquipmentManager.Pages
                 return;
             }
 
-            // navigate back to equipment list
-            this._parent.Navigate(ApplicationStates.EquipmentList);
+            // navigate back to equipment list; the changes are saved, so no unsaved-changes warning
+            this._parent.Navigate(ApplicationStates.EquipmentList, null, showWarning: false);
         }
 
         /// <summary>
