@@ -382,6 +382,7 @@ namespace EquipmentManager
                         // The company is already current on the service, so the stored key is
                         // reused instead of posting again.
                         _apiKey = currentCompanyDetails.GetAPIKey();
+                        _webServiceConnector = new WebServiceConnector(_apiKey, currentCompanyDetails.CompanyGuid, _dbPath);
 
                         postCompanyDetails = true;
                     }
