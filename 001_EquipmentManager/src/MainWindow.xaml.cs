@@ -30,6 +30,11 @@ namespace EquipmentManager
         private bool _createSampleData = false;
 
         private Brush _initialNotificationLabelColor;
+        /// <summary>
+        /// Holds the one-shot timer that clears a timed notification, so it isn't collected before
+        /// it fires.
+        /// </summary>
+        private Timer _clearNotificationTimer;
         private List<Control> _contextButtons;
 
         private Page_Startup _pageStartup;
@@ -339,12 +344,12 @@ namespace EquipmentManager
         public void SetMainNotificationText(string text, int timeout)
         {
             SetMainNotificationText(text);
-            Timer timer = new Timer(TimerCallback_ClearMainNotificationText, state: null, dueTime: timeout, period: Timeout.Infinite);
+            _clearNotificationTimer = new Timer(TimerCallback_ClearMainNotificationText, state: null, dueTime: timeout, period: Timeout.Infinite);
         }
         public void SetMainNotificationText(string text, Brush color, int timeout)
         {
             SetMainNotificationText(text, color);
-            Timer timer = new Timer(TimerCallback_ClearMainNotificationText, state: null, dueTime: timeout, period: Timeout.Infinite);
+            _clearNotificationTimer = new Timer(TimerCallback_ClearMainNotificationText, state: null, dueTime: timeout, period: Timeout.Infinite);
         }
         public void SetMainNotificationTextActionRequired()
         {

@@ -220,10 +220,11 @@ namespace EquipmentManager
             {
                 var equipment = new ObservableCollection<Equipment>();
 
-                using (_dbConnection = new EMDataContext(_dbPath))
+                // A context of its own, as the web service timer's thread uses the field
+                using (var dbConnection = new EMDataContext(_dbPath))
                 {
                     // Get all the equipment due for notification
-                    equipment = _dbConnection.GetEquipmentForNotification();
+                    equipment = dbConnection.GetEquipmentForNotification();
                 }
 
                 // If we got any equipment back, show the window
@@ -292,7 +293,10 @@ namespace EquipmentManager
                 if (isEquipmentBackedUp && _webServiceConnector.PostEquipmentNotification(o))
                 {
                     o.EmailedAt = DateTime.Now;
-                    _dbConnection.UpdateRecord(o);
+                    using (var dbConnection = new EMDataContext(_dbPath))
+                    {
+                        dbConnection.UpdateRecord(o);
+                    }
                 }
             }
         }

@@ -291,17 +291,25 @@ namespace EquipmentManager.Pages
         /// </summary>
         private void Thread_SaveEquipmentDetails()
         {
+            int result;
             switch (this._editMode)
             {
                 case EquipmentEditModes.Create:
                     this._equipment.CreatedAt = DateTime.Now;
-                    this._parent.DBConnection.InsertRecord(this._equipment);
+                    result = this._parent.DBConnection.InsertRecord(this._equipment);
                     break;
                 // Every mode other than Create updates the existing record and stamps UpdatedAt.
                 default:
                     this._equipment.UpdatedAt = DateTime.Now;
-                    this._parent.DBConnection.UpdateRecord(this._equipment);
+                    result = this._parent.DBConnection.UpdateRecord(this._equipment);
                     break;
+            }
+
+            // A failed save (-1) is reported on the UI thread and the page stays open with its changes
+            if (result == -1)
+            {
+                this.Dispatcher.BeginInvoke((Action)(() => this._parent.SetMainNotificationText("SAVE FAILED", Brushes.Red, 2000)));
+                return;
             }
 
             // notify an equipment item has been saved
@@ -325,9 +333,10 @@ namespace EquipmentManager.Pages
                 }
             }
 
-            // Only a successful upload writes a log entry.
+            // Only a successful upload writes a log entry and raises OnUploadEquipmentSucceeded.
             if (webServiceSuccess)
             {
+                this.RaiseEvent_OnUploadEquipmentSucceeded();
                 this._parent.DBConnection.Log("WebServiceConnection", string.Format("Upload of equipment item {0} ({1}) succeeded", _equipment.Type, _equipment.Id));
             }
         }
