@@ -36,6 +36,8 @@ namespace EquipmentManager.Data
                 catch (Exception ex)
                 {
                     var err = ex.Message;
+                    // No table is dropped without the backup that was asked for
+                    throw;
                 }
             }
             // Dates are stored as text, not ticks; every connection here uses the same flag so
@@ -179,7 +181,10 @@ namespace EquipmentManager.Data
             if (setting != null)
             {
                 setting.Value = value;
-                UpdateRecord(setting);
+                if (UpdateRecord(setting) == -1)
+                {
+                    return -1;
+                }
             }
             else
             {
@@ -188,10 +193,12 @@ namespace EquipmentManager.Data
                     Name = name.ToUpper(),
                     Value = value
                 };
-                InsertRecord(setting);
+                if (InsertRecord(setting) == -1)
+                {
+                    return -1;
+                }
             }
-            // If the insert fails, this still returns the new object's Id; the -1 from
-            // InsertRecord is not passed on.
+            // A failed update or insert is passed on as -1.
             return setting.Id;
         }
 
@@ -204,7 +211,10 @@ namespace EquipmentManager.Data
                 Text = logText
             };
 
-            InsertRecord(log);
+            if (InsertRecord(log) == -1)
+            {
+                return -1;
+            }
 
             return log.Id;
         }

@@ -143,8 +143,12 @@ namespace EquipmentManager.Data
                     webEx.Status, webEx.Message, method, url, jsonContent);
                 _dbConnection.Log(logType, logMessage);
                 // With no HTTP response (DNS failure, timeout, refused connection) the result is
-                // ServiceUnavailable, so callers can tell it apart from a server-side status.
-                return webEx.Response != null ? ((HttpWebResponse)webEx.Response).StatusCode : HttpStatusCode.ServiceUnavailable;
+                // ServiceUnavailable, so callers can tell it apart from a server-side status. An
+                // error response is closed, so its connection is released.
+                using (var errorResponse = (HttpWebResponse)webEx.Response)
+                {
+                    return errorResponse != null ? errorResponse.StatusCode : HttpStatusCode.ServiceUnavailable;
+                }
             }
             catch (Exception ex)
             {
@@ -183,7 +187,7 @@ namespace EquipmentManager.Data
                 object value;
                 if (tempResponse.TryGetValue("ApiKey", out value))
                 {
-                    if (value.GetType() == typeof(string))
+                    if (value != null && value.GetType() == typeof(string))
                     {
                         // The key is saved to the COMPANY_API_KEY setting and kept in memory, so
                         // later requests and later instances both authenticate.
