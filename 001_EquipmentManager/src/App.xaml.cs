@@ -43,7 +43,7 @@ namespace EquipmentManager
 
         private TaskbarIcon notifyIcon;
 
-        private NotifyWindow nw;
+        private NotifyWindow notifyWindow;
 
         private List<string> _availablePromoImages;
 
@@ -230,15 +230,15 @@ namespace EquipmentManager
                 // If we got any equipment back, show the window
                 if (equipment.Count > 0)
                 {
-                    // NotifyWindowClosed clears nw, so a window that has been closed is never
-                    // reused.
-                    if (nw == null)
+                    // NotifyWindowClosed clears notifyWindow, so a window that has been closed is
+                    // never reused.
+                    if (notifyWindow == null)
                     {
-                        nw = new NotifyWindow();
-                        nw.Closed += NotifyWindowClosed;
+                        notifyWindow = new NotifyWindow();
+                        notifyWindow.Closed += NotifyWindowClosed;
                     }
                     
-                    nw.ShowDialog(equipment, _dbPath);
+                    notifyWindow.ShowDialog(equipment, _dbPath);
 
                     // A notification window is now open, set the global flag
                     Current.Properties["NotificationWindowOpen"] = true;
@@ -334,7 +334,7 @@ namespace EquipmentManager
         {
             Current.Properties["NotificationWindowOpen"] = false;
 
-            nw = null;
+            notifyWindow = null;
         }
 
         /// <summary>
@@ -342,9 +342,9 @@ namespace EquipmentManager
         /// </summary>
         public void CloseNotifyWindow()
         {
-            if (nw != null)
+            if (notifyWindow != null)
             {
-                nw.Close();
+                notifyWindow.Close();
             }
         }
 

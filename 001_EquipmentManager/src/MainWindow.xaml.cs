@@ -456,7 +456,7 @@ namespace EquipmentManager
         {
             SetMainNotificationText("DELETE");
         }
-        private void btnF2ContextBack_MouseEnter(object sender, MouseEventArgs e)
+        private void btnF1ContextBack_MouseEnter(object sender, MouseEventArgs e)
         {
             SetMainNotificationText("PREVIOUS PAGE");
         }

@@ -201,18 +201,18 @@ namespace EquipmentManager.Pages
             DateTime _1WeekReminderDate = DateTime.Today.AddDays(7);
 
             // Add them to the view model
-            foreach (Equipment fitEquip in eList)
+            foreach (Equipment equipment in eList)
             {
-                EquipmentViewModel equipVM = new EquipmentViewModel() { Equipment = fitEquip, Foreground = lightGray };
+                EquipmentViewModel equipVM = new EquipmentViewModel() { Equipment = equipment, Foreground = lightGray };
                 // .Date drops the time of day so it cannot move an item between bands. The
                 // one-week test must come first, or every item under 28 days would turn yellow.
-                if (fitEquip.ExpiryDate.Date < _1WeekReminderDate)
+                if (equipment.ExpiryDate.Date < _1WeekReminderDate)
                 {
                     // set red and action required
                     equipVM.Foreground = red;
                     equipVM.ActionRequired = true;
                 }
-                else if (fitEquip.ExpiryDate.Date < _4WeekReminderDate)
+                else if (equipment.ExpiryDate.Date < _4WeekReminderDate)
                 {
                     // set yellow and action required
                     equipVM.Foreground = yellow;
