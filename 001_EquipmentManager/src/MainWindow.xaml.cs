@@ -381,10 +381,10 @@ namespace EquipmentManager
         private void TimerCallback_ClearMainNotificationText(object state)
         {
             // Switch to UI thread
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 this.SetMainNotificationText(string.Empty);
-            }));
+            });
         }
         public void SetMainNotificationDateText(DateTime date)
         {

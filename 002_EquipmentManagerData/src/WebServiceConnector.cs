@@ -105,7 +105,7 @@ namespace EquipmentManager.Data
                 if (!string.IsNullOrEmpty(_apiKey))
                 {
                     byte[] authBytes = System.Text.Encoding.UTF8.GetBytes(_apiKey);
-                    string authStr = string.Format("{0}", Convert.ToBase64String(authBytes));
+                    string authStr = Convert.ToBase64String(authBytes);
                     httpRequest.Headers.Add(HttpRequestHeader.Authorization, authStr);
                 }
 
